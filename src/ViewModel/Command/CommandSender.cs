@@ -1,0 +1,14 @@
+namespace Obledex.CodeScanner.ViewModel
+{
+    /// <summary>
+    /// 指令發送器
+    /// </summary>
+    internal class CommandSender
+    {
+        #region Igonerd
+        public CommandSender()
+        {
+        }
+        #endregion
+    }
+}

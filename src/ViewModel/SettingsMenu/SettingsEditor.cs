@@ -1,0 +1,15 @@
+using Obledex.CodeScanner.Model;
+namespace Obledex.CodeScanner.ViewModel
+{
+    /// <summary>
+    /// 參數編輯器
+    /// </summary>
+    internal class SettingsEditor
+    {
+        #region Igonerd
+        public SettingsEditor()
+        {
+        }
+        #endregion
+    }
+}
