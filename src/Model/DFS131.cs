@@ -1157,11 +1157,11 @@ namespace Obledex.CodeScanner.Model
         }
 
             // 非忙碌時，轉發收到的條碼
-            private void OnMessageReceived(object sender, InputReceivedArgs e)
+            private void OnMessageReceived(object sender, Obledex.Communication.InputReceivedArgs e)
             {
                 if (!IsBusy && !e.Text.Contains(versionString))
                 {
-                    CodeReceived?.Invoke(this, e);
+                    CodeReceived?.Invoke(this, new InputReceivedArgs(e));
                 }
             }
             private static int CurrentFileVersion { get; }
