@@ -9,6 +9,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Obledex.CodeScanner.Model;
 using Visibility = Obledex.CodeScanner.Model.Visibility;
+using SerialPort = Obledex.Communication.SerialPort;
+using Hid = Obledex.Communication.Hid;
 
 namespace Obledex.CodeScanner.ViewModel
 {
@@ -371,7 +373,7 @@ namespace Obledex.CodeScanner.ViewModel
         private IEnumerable<SerialPort> GetPorts()
         {
             return 
-                Delta.Communication.SerialPort
+                Obledex.Communication.SerialPort
                     .Enumerate()
                     .Where(port =>
                     {
@@ -390,7 +392,7 @@ namespace Obledex.CodeScanner.ViewModel
         private IEnumerable<Hid> GetHids()
         {
             return 
-                Delta.Communication.Hid
+                Obledex.Communication.Hid
                     .Enumerate()
                     .Where(hid =>
                     {
@@ -410,7 +412,7 @@ namespace Obledex.CodeScanner.ViewModel
         {
             var triedSteps = port.Port.SupportedBaudrate.Count * 2;
             port.Port.DataBits = 8;
-            port.Port.StopBits = Delta.Communication.StopBits.One;
+            port.Port.StopBits = Obledex.Communication.StopBits.One;
             var availablePairities = port.Port.SupportedParity.Take(2);
             foreach (var baudrate in port.Port.SupportedBaudrate.Reverse())
             {
