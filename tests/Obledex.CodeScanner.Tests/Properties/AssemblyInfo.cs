@@ -1,0 +1,4 @@
+using Xunit;
+
+// The simulated scanners are shared state
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
