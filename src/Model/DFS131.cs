@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
@@ -170,8 +171,8 @@ namespace Obledex.CodeScanner.Model
             communicationInterfaceRegister.ValueUpdated += CommunicationInterfaceSwitched;
             serialParameterRegister.ValueUpdated += SerialPortParamChanged;
 
-            // 傳輸設備 (1-RS232, 5-USB)
-            Name += communicationInterfaceRegister.GetValue(0) == "1" ? "-232" : "-USB";
+            // 傳輸設備 (1, 4-RS232, 5-USB)
+            Name += communicationInterfaceRegister.GetValue(0) != "5" ? "-232" : "-USB";
 
             // 初始化序列埠通訊參數 
             baudrate = dfs131BaudTable[int.Parse(serialParameterRegister.GetValue(0))];
@@ -333,7 +334,7 @@ namespace Obledex.CodeScanner.Model
                                 // 本次初始 與 上次初始 為不同傳輸介面 串接，傳輸類型以初始的載入為主
                                 if (key == "G00" && modelName != Name)
                                 {
-                                    value = value.Replace($"01,1;", $"01,{registerGroups["G00"].Registers["01"].GetValue(0)};");
+                                    value = Regex.Replace(value, "(?<=^|;)01,[^;]*;", $"01,{registerGroups["G00"].Registers["01"].GetValue(0)};");
                                 }
 
                                 // 將字串指派至Register Value

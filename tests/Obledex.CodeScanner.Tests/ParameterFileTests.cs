@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Obledex.CodeScanner.Model;
+using Obledex.Communication;
 using Xunit;
 
 namespace Obledex.CodeScanner.Tests
@@ -25,6 +26,27 @@ namespace Obledex.CodeScanner.Tests
             second.Dispose();
             firstScanner.Unplug();
             secondScanner.Unplug();
+        }
+
+        [Fact]
+        public void UsbFileKeepsTheSerialInterface()
+        {
+            int comPort = Scanner.NewComPort();
+            var scanner = new Dfs131Simulator(comPort);
+            var device = Scanner.Connect(comPort);
+            device.WriteThrough = true;
+            device.LoadParameters(Scanner.File("G0001,4;}{"));
+            device.Dispose();
+            device = Scanner.Connect(comPort);
+            device.WriteThrough = true;
+
+            device.LoadParameters(Scanner.File("G0001,5;02,6,0,2,1;}{G0102,20;}{", model: "DFS131-USB"));
+            device.DownloadParameters();
+
+            Assert.Equal(($"COM{comPort}", "DFS131-232"), (device.Interface, device.Name));
+            Assert.Equal(2000, Scanner.Timeout(device));
+            device.Dispose();
+            scanner.Unplug();
         }
 
         [Fact]

@@ -11,6 +11,7 @@ namespace Obledex.CodeScanner.Tests
             var range = new IntRegisterRange("1~50");
             Assert.True(range.IsValid("1") && range.IsValid("50"));
             Assert.False(range.IsValid("0") || range.IsValid("51") || range.IsValid((string)null));
+            Assert.False(range.IsValid("x") || range.IsValid("") || range.IsValid("99999999999"));
             Assert.Equal(("50", "1", 1), (range.Max, range.Min, range.ValueSegmentCount));
         }
 

@@ -20,7 +20,7 @@ namespace Obledex.CodeScanner.Model
         /// <returns>Returns true if received string is valid, false otherwise.</returns>
         public override bool IsValid(string value)
         {
-            return value != null && IsValid(int.Parse(value));
+            return int.TryParse(value, out int number) && IsValid(number);
         }
 
         /// <summary>
