@@ -52,6 +52,8 @@ namespace Obledex.CodeScanner.ViewModel
             {
                 selectedItem = value;
                 RaisePropertyChangedEvent("SelectedItem");
+                RaisePropertyChangedEvent("Command");
+                RaisePropertyChangedEvent("ImageSource");
             }
         }
 
