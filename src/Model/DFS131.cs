@@ -251,17 +251,17 @@ namespace Obledex.CodeScanner.Model
                 return false;
             }
 
-            string[] strArray = response.Substring(0, response.Length - 1).Split(',');
-            if (strArray.Length != 4)
+            string[] serialParameters = response.Substring(0, response.Length - 1).Split(',');
+            if (serialParameters.Length != 4)
             {
                 return false;
             }
 
             // 初始 通訊參數
-            port.Baudrate = dfs131BaudTable[int.Parse(strArray[0])];
-            port.Port.Parity = dfs131ParityTable[int.Parse(strArray[1])];
-            port.Port.DataBits = dfs131DataBitsTable[int.Parse(strArray[2])];
-            port.Port.StopBits = dfs131StopBitsTable[int.Parse(strArray[3])];
+            port.Baudrate = dfs131BaudTable[int.Parse(serialParameters[0])];
+            port.Port.Parity = dfs131ParityTable[int.Parse(serialParameters[1])];
+            port.Port.DataBits = dfs131DataBitsTable[int.Parse(serialParameters[2])];
+            port.Port.StopBits = dfs131StopBitsTable[int.Parse(serialParameters[3])];
 
             return true;
         }
@@ -649,10 +649,10 @@ namespace Obledex.CodeScanner.Model
             // 讀取 Register參數基本內容
             var allRegistersQuery = Port.Send("{M ALL?}");
             var allRegistersDefault = Port.Send("{M ALL*}");
-            var allRegistersIntial = Port.Send("{M ALLR}");
+            var allRegistersInitial = Port.Send("{M ALLR}");
             var queryStrings = allRegistersQuery.Split(characters, StringSplitOptions.RemoveEmptyEntries);
             var defaultStrings = allRegistersDefault.Split(characters, StringSplitOptions.RemoveEmptyEntries);
-            var initialStrings = allRegistersIntial.Split(characters, StringSplitOptions.RemoveEmptyEntries);
+            var initialStrings = allRegistersInitial.Split(characters, StringSplitOptions.RemoveEmptyEntries);
 
             if (queryStrings.Length != defaultStrings.Length || queryStrings.Length != initialStrings.Length)
             {
@@ -841,7 +841,7 @@ namespace Obledex.CodeScanner.Model
 
                 double processedPercentage = ProcessStatus.ProcessedPercentage;
                 Stopwatch watch = Stopwatch.StartNew();
-                for (int i = 0; watch.ElapsedMilliseconds < 10000; ++i)
+                while (watch.ElapsedMilliseconds < 10000)
                 {
                     Thread.Sleep(WaitInterval);
                     if (watch.ElapsedMilliseconds < 6000)
@@ -930,7 +930,7 @@ namespace Obledex.CodeScanner.Model
 
                 double processedPercentage = ProcessStatus.ProcessedPercentage;
                 Stopwatch watch = Stopwatch.StartNew();
-                for (int i = 0; watch.ElapsedMilliseconds < 10000; ++i)
+                while (watch.ElapsedMilliseconds < 10000)
                 {
                     Thread.Sleep(WaitInterval);
                     if (watch.ElapsedMilliseconds < 6000)
@@ -1065,10 +1065,10 @@ namespace Obledex.CodeScanner.Model
                         var baudrates = dfs131BaudTable.Intersect(serialPort.Port.SupportedBaudrate).Reverse();
 
                         // 裝置與序列埠共同支援的同位，只取前兩種
-                        var paritys = dfs131ParityTable.Intersect(serialPort.Port.SupportedParity);
-                        if (paritys.Count() > 2)
+                        var parities = dfs131ParityTable.Intersect(serialPort.Port.SupportedParity);
+                        if (parities.Count() > 2)
                         {
-                            paritys = paritys.Except(paritys.Skip(2));
+                            parities = parities.Except(parities.Skip(2));
                         }
 
                         // COMx Port的期望資料為 <8>，固需要改成<8>和<1>
@@ -1078,7 +1078,7 @@ namespace Obledex.CodeScanner.Model
                         // 一旦測試成功，物件立即添加至集合
                         foreach (var baudrate in baudrates)
                         {
-                            foreach (var parity in paritys)
+                            foreach (var parity in parities)
                             {
                                 try
                                 {
@@ -1092,17 +1092,17 @@ namespace Obledex.CodeScanner.Model
                                     }
 
                                     response = response.Substring(7);
-                                    string[] strArray = response.Substring(0, response.Length - 1).Split(',');
-                                    if (strArray.Length != 4)
+                                    string[] serialParameters = response.Substring(0, response.Length - 1).Split(',');
+                                    if (serialParameters.Length != 4)
                                     {
                                         continue;
                                     }
 
                                     // 再次指派傳輸層的結果
-                                    serialPort.Baudrate = dfs131BaudTable[int.Parse(strArray[0])];
-                                    serialPort.Port.Parity = dfs131ParityTable[int.Parse(strArray[1])];
-                                    serialPort.Port.DataBits = dfs131DataBitsTable[int.Parse(strArray[2])];
-                                    serialPort.Port.StopBits = dfs131StopBitsTable[int.Parse(strArray[3])];
+                                    serialPort.Baudrate = dfs131BaudTable[int.Parse(serialParameters[0])];
+                                    serialPort.Port.Parity = dfs131ParityTable[int.Parse(serialParameters[1])];
+                                    serialPort.Port.DataBits = dfs131DataBitsTable[int.Parse(serialParameters[2])];
+                                    serialPort.Port.StopBits = dfs131StopBitsTable[int.Parse(serialParameters[3])];
 
                                     lock (lockObject)
                                     {

@@ -118,9 +118,9 @@ namespace Obledex.CodeScanner.Model
                             // 型態為分類
                             case "Category":
                                 {
-                                    var cate = new Category(this, node, parameterSetting);
-                                    nodes.Add(cate);
-                                    categories.Add(cate);
+                                    var category = new Category(this, node, parameterSetting);
+                                    nodes.Add(category);
+                                    categories.Add(category);
                                     break;
                                 }
                                 // 未知的型態

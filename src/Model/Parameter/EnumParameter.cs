@@ -54,8 +54,8 @@ namespace Obledex.CodeScanner.Model
             get
             {
                 // 找出第一個對應到的項目(預期應為唯一項目)
-                var myValue = Int32.Parse(valueString);
-                return Entries.Where((entry) => entry.Value == myValue).FirstOrDefault()?.DisplayName;
+                var entryValue = Int32.Parse(valueString);
+                return Entries.Where((entry) => entry.Value == entryValue).FirstOrDefault()?.DisplayName;
             }
             set
             {

@@ -140,33 +140,33 @@ namespace Obledex.CodeScanner.Model
             // otherwise it might end up separated into an irreducible formula
             if (formula.Contains('*'))
             {
-                string[] operants = formula.Split('*');
-                if (operants.Length != 2) throw new InvalidOperationException("syntax error");
+                string[] operands = formula.Split('*');
+                if (operands.Length != 2) throw new InvalidOperationException("syntax error");
 
-                if (operants.First() == pVariables.First())
-                    converter = new IntMultiplyConverter(int.Parse(operants.Last()));
-                else if(operants.Last() == pVariables.First())
-                    converter = new IntMultiplyConverter(int.Parse(operants.First()));
+                if (operands.First() == pVariables.First())
+                    converter = new IntMultiplyConverter(int.Parse(operands.Last()));
+                else if(operands.Last() == pVariables.First())
+                    converter = new IntMultiplyConverter(int.Parse(operands.First()));
                 else throw new InvalidOperationException("syntax error");
             }
             // logical tree that is consist of "||" and "="
             else if (formula.Contains('='))
             {
                 string[] orLogics = formula.Split(new string[] { "||" }, StringSplitOptions.None);
-                List<int> targeatedValues = new List<int>();
+                List<int> targetedValues = new List<int>();
                 foreach (var orLogic in orLogics)
                 {
-                    string[] operants = orLogic.Split('=');
-                    if (operants.Length != 2) throw new InvalidOperationException("syntax error");
+                    string[] operands = orLogic.Split('=');
+                    if (operands.Length != 2) throw new InvalidOperationException("syntax error");
 
-                    if (operants.First() == pVariables.First())
-                        targeatedValues.Add(int.Parse(operants.Last()));
-                    else if (operants.Last() == pVariables.First())
-                        targeatedValues.Add(int.Parse(operants.First()));
+                    if (operands.First() == pVariables.First())
+                        targetedValues.Add(int.Parse(operands.Last()));
+                    else if (operands.Last() == pVariables.First())
+                        targetedValues.Add(int.Parse(operands.First()));
                     else throw new InvalidOperationException("syntax error");
 
                 }
-                converter = new EqualityConverter(targeatedValues);
+                converter = new EqualityConverter(targetedValues);
             }
             else throw new InvalidOperationException("syntax error");
 

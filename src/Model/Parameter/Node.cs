@@ -137,8 +137,7 @@ namespace Obledex.CodeScanner.Model
 
         private void ParseIsImplemented(XmlNode node, XmlNode groupNode)
         {
-            string isImplementedNode;
-            isImplementedNode = node.InnerText;
+            string isImplementedNode = node.InnerText;
 
             XmlNode isImplementedGroupNode = null;
             foreach (XmlNode child in groupNode.ChildNodes)
@@ -173,13 +172,13 @@ namespace Obledex.CodeScanner.Model
                 {
                     if (child.Name != "Dfs131Reg")
                         throw new NotSupportedException();
-                    string[] buf = child.InnerText?.Split('-');
-                    if (buf == null || buf.Length != 4)
+                    string[] addressParts = child.InnerText?.Split('-');
+                    if (addressParts == null || addressParts.Length != 4)
                         throw new InvalidOperationException("syntax error");
 
-                    isAvailableRegGroup = buf[0] + buf[1];
-                    isAvailableRegAddress = buf[2];
-                    isAvailableValueId = int.Parse(buf[3]);
+                    isAvailableRegGroup = addressParts[0] + addressParts[1];
+                    isAvailableRegAddress = addressParts[2];
+                    isAvailableValueId = int.Parse(addressParts[3]);
                     break;
                 }
             if (isAvailableRegGroup == null || isAvailableRegAddress == null)
@@ -188,20 +187,20 @@ namespace Obledex.CodeScanner.Model
             formula = formula.Replace(" ", "").Replace("\t", "");
 
             string[] orLogics = formula.Split(new string[] { "||" }, StringSplitOptions.None);
-            List<int> targeatedValues = new List<int>();
+            List<int> targetedValues = new List<int>();
             foreach (var orLogic in orLogics)
             {
-                string[] operants = orLogic.Split('=');
-                if (operants.Length != 2) throw new InvalidOperationException("syntax error");
+                string[] operands = orLogic.Split('=');
+                if (operands.Length != 2) throw new InvalidOperationException("syntax error");
 
-                if (operants.First() == pVariables.First())
-                    targeatedValues.Add(int.Parse(operants.Last()));
-                else if (operants.Last() == pVariables.First())
-                    targeatedValues.Add(int.Parse(operants.First()));
+                if (operands.First() == pVariables.First())
+                    targetedValues.Add(int.Parse(operands.Last()));
+                else if (operands.Last() == pVariables.First())
+                    targetedValues.Add(int.Parse(operands.First()));
                 else throw new InvalidOperationException("syntax error");
 
             }
-            availableConverter = new EqualityConverter(targeatedValues);
+            availableConverter = new EqualityConverter(targetedValues);
         }
     }
 }

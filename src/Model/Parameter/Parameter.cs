@@ -34,13 +34,13 @@ namespace Obledex.CodeScanner.Model
 
             if (reference?.Name != "Dfs131Reg")
                 throw new InvalidOperationException("pValue reference not found");
-            string[] buf = reference.InnerText.Split('-');
-            if (buf.Length != 4)
+            string[] addressParts = reference.InnerText.Split('-');
+            if (addressParts.Length != 4)
                 throw new InvalidOperationException("syntax error");
 
-            regGroup = buf[0] + buf[1];
-            regAddress = buf[2];
-            valueId = int.Parse(buf[3]);
+            regGroup = addressParts[0] + addressParts[1];
+            regAddress = addressParts[2];
+            valueId = int.Parse(addressParts[3]);
         }
 
         public override void AttachRegister(IReadOnlyDictionary<string, RegisterGroup> registerGroups)

@@ -37,15 +37,15 @@ namespace Obledex.CodeScanner.Model
             get { return valueString; }
             set
             {
-                string secretValue = register.ValueRanges[valueId].Formatting(value);
-                int length = CalculateLength(secretValue);
+                string formattedValue = register.ValueRanges[valueId].Formatting(value);
+                int length = CalculateLength(formattedValue);
                 try
                 {
                     if (length > MaxLength || length < MinLength) throw LengthException();
                     try
                     {
                         // length is validated before write
-                        register.SetValue(valueId, $"{length},{secretValue}");
+                        register.SetValue(valueId, $"{length},{formattedValue}");
                     }
                     catch (ArgumentException)
                     {
@@ -75,9 +75,9 @@ namespace Obledex.CodeScanner.Model
 
         protected override string ParseString(string regString)
         {
-            var caseStrings = register?.GetValue(valueId)?.Split(',');
-            if (caseStrings == null || caseStrings.Length != 2) return "[ErrorValue]";
-            return caseStrings[1];
+            var segments = register?.GetValue(valueId)?.Split(',');
+            if (segments == null || segments.Length != 2) return "[ErrorValue]";
+            return segments[1];
         }
 
 
@@ -88,15 +88,13 @@ namespace Obledex.CodeScanner.Model
         /// <returns></returns>
         private int CalculateLength(string text)
         {
-            int buf;
             int length = text.Length;
-            text.Split('#');
             for(int i = 0; i < text.Length; i++)
             {
                 i = text.IndexOf('#', i);
                 if (i == -1) break;
                 if (i + 2 < text.Length && 
-                    int.TryParse(text.Substring(i + 1, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out buf))
+                    int.TryParse(text.Substring(i + 1, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out _))
                     length -= 2;
             }
             return length;

@@ -156,7 +156,7 @@ namespace Obledex.CodeScanner.Model
             return result;
         }
 
-        private string FormatString1(string text)
+        private string FormatStringByRegex(string text)
         {
             return Regex.Replace(text, "#[a-fA-F0-9][a-fA-F0-9]", match =>
             {

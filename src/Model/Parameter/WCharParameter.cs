@@ -34,14 +34,14 @@ namespace Obledex.CodeScanner.Model
             get { return valueString; }
             set
             {
-                string secretValue = register.ValueRanges[valueId].Formatting(value);
+                string formattedValue = register.ValueRanges[valueId].Formatting(value);
                 try
                 {
                     // only 6-character string is able to be set
-                    if (secretValue.Length != 6) throw LengthException();
+                    if (formattedValue.Length != 6) throw LengthException();
                     try
                     {
-                        register.SetValue(valueId, secretValue);
+                        register.SetValue(valueId, formattedValue);
                     }
                     catch (ArgumentException)
                     {
@@ -137,9 +137,9 @@ namespace Obledex.CodeScanner.Model
 
         private string Translate(string input)
         {
-            int temp = int.Parse(input.Substring(1), NumberStyles.HexNumber);
-            if (temp < 0x7F && temp > 0x1F)
-                return $"{{{(char)temp}}}";
+            int code = int.Parse(input.Substring(1), NumberStyles.HexNumber);
+            if (code < 0x7F && code > 0x1F)
+                return $"{{{(char)code}}}";
             return input;
         }
     }
