@@ -5,11 +5,11 @@ namespace Obledex.CodeScanner
 {
     class DelegateCommand : ICommand
     {
-        private readonly Action myAction;
+        private readonly Action action;
 
         public DelegateCommand(Action action)
         {
-            myAction = action;
+            this.action = action;
         }
 
         public event EventHandler CanExecuteChanged;
@@ -21,18 +21,18 @@ namespace Obledex.CodeScanner
 
         public void Execute(object parameter)
         {
-            myAction.Invoke();
+            action.Invoke();
         }
     }
 
 
     class DelegateCommand<T> : ICommand
     {
-        private readonly Action<T> myAction;
+        private readonly Action<T> action;
 
         public DelegateCommand(Action<T> action)
         {
-            myAction = action;
+            this.action = action;
         }
 
         public event EventHandler CanExecuteChanged;
@@ -44,7 +44,7 @@ namespace Obledex.CodeScanner
 
         public void Execute(object parameter)
         {
-            myAction.Invoke((T)parameter);
+            action.Invoke((T)parameter);
         }
     }
 }

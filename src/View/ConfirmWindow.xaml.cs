@@ -17,7 +17,7 @@ namespace Obledex.CodeScanner.View
 
         private void KeyDownHandler(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 (DataContext as ViewModel.ConfirmWindow).Confirm.Execute(null);
                 this.Close();

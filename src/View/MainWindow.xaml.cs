@@ -65,7 +65,7 @@ namespace Obledex.CodeScanner.View
             }
         }
 
-        private static readonly string MyFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + @"\Delta Code Scanner";
+        private static readonly string ParameterFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + @"\Delta Code Scanner";
         private void OpenParameterFile(ref string filename)
         {
             ProcessParameterFile(new OpenFileDialog(), ref filename);
@@ -78,14 +78,14 @@ namespace Obledex.CodeScanner.View
 
         private void ProcessParameterFile(FileDialog dialog, ref string filename)
         {
-            if (!Directory.Exists(MyFolder)) 
+            if (!Directory.Exists(ParameterFolder)) 
             {
-                Directory.CreateDirectory(MyFolder);
+                Directory.CreateDirectory(ParameterFolder);
             }
             dialog.DefaultExt = "bin";
             dialog.Filter = "parameter files (*.bin)|*.bin";
             dialog.RestoreDirectory = true;
-            dialog.InitialDirectory = MyFolder;
+            dialog.InitialDirectory = ParameterFolder;
             dialog.FileName = filename;
 
             if (dialog.ShowDialog() == true)

@@ -413,11 +413,11 @@ namespace Obledex.CodeScanner.ViewModel
             var triedSteps = port.Port.SupportedBaudrate.Count * 2;
             port.Port.DataBits = 8;
             port.Port.StopBits = Obledex.Communication.StopBits.One;
-            var availablePairities = port.Port.SupportedParity.Take(2);
+            var availableParities = port.Port.SupportedParity.Take(2);
             foreach (var baudrate in port.Port.SupportedBaudrate.Reverse())
             {
                 port.Baudrate = baudrate;
-                foreach (var parity in availablePairities)
+                foreach (var parity in availableParities)
                 {
                     port.Port.Parity = parity;
                     if (Model.DFS131.Search(port))
@@ -479,7 +479,7 @@ namespace Obledex.CodeScanner.ViewModel
                     new Dictionary<string, string>() { { lang.Value, lang.Key } },
                     null,
                     this,
-                    () => this.Language.ToString() == lang.Value,
+                    () => this.Language == lang.Value,
                     (bool value) => this.Language = lang.Value,
                     languageCheckers,
                     true

@@ -5,7 +5,7 @@ namespace Obledex.CodeScanner.ViewModel
     /// </summary>
     internal class CommandSender
     {
-        #region Igonerd
+        #region Ignored
         public CommandSender()
         {
         }

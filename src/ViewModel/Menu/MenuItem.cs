@@ -63,7 +63,7 @@ namespace Obledex.CodeScanner.ViewModel
             SubItems = subItems;
             // 圖標
             ImageSource = imageSource;
-            EventHandler ParameterSettingChanged = (s, e) =>
+            EventHandler parameterSettingChanged = (s, e) =>
             {
                 // 語言選后
                 string lang = displayNames.ContainsKey(parameterSetting.Language) ? // 優先使用設定語言
@@ -79,9 +79,9 @@ namespace Obledex.CodeScanner.ViewModel
                 }
             };
             // 加入語言切換觸發
-            parameterSetting.LanguageSwitched += ParameterSettingChanged;
+            parameterSetting.LanguageSwitched += parameterSettingChanged;
             // 觸發切換一次
-            ParameterSettingChanged.Invoke(this, EventArgs.Empty);
+            parameterSettingChanged.Invoke(this, EventArgs.Empty);
         }
         /// <summary>
         /// 顯示名稱

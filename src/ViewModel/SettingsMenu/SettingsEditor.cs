@@ -6,7 +6,7 @@ namespace Obledex.CodeScanner.ViewModel
     /// </summary>
     internal class SettingsEditor
     {
-        #region Igonerd
+        #region Ignored
         public SettingsEditor()
         {
         }

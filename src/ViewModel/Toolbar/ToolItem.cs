@@ -49,7 +49,7 @@ namespace Obledex.CodeScanner.ViewModel
             this.toolTips = toolTips;
             this.isEnabled = isEnabled;
             // 啟用事件處理器
-            System.EventHandler ParameterSettingChanged = (s, e) =>
+            System.EventHandler parameterSettingChanged = (s, e) =>
             {
                 // 語言選后
                 string lang = displayNames.ContainsKey(parameterSetting.Language) ? // 優先使用設定語言
@@ -65,9 +65,9 @@ namespace Obledex.CodeScanner.ViewModel
                 }
             };
             // 加入語言切換觸發
-            parameterSetting.LanguageSwitched += ParameterSettingChanged;
+            parameterSetting.LanguageSwitched += parameterSettingChanged;
             // 觸發切換一次
-            ParameterSettingChanged.Invoke(this, System.EventArgs.Empty);
+            parameterSettingChanged.Invoke(this, System.EventArgs.Empty);
         }
         /// <summary>
         /// 顯示名稱
