@@ -145,7 +145,7 @@ namespace Obledex.CodeScanner.Model
                     else
                     {
                         var charValue = result.Substring(i += 1, 2);
-                        result = result.Replace(charValue, charValue.ToUpper());
+                        result = result.Remove(i, 2).Insert(i, charValue.ToUpper());
                     }
                 }
                 else
